@@ -39,6 +39,9 @@ namespace LANNOTRA
             hiAlarmStruct = new AI_AlarmStruc[io.module.aiCh];
 
             alarmDO = new MultiDOAlarmCtrl(gIO, OffLineFlag);
+            alarmDO.Top = Height;
+            Height += alarmDO.Height;
+            Controls.Add(alarmDO);
 
             activated = false;
 
@@ -84,7 +87,7 @@ namespace LANNOTRA
             //disable for the specified non-configurable modules
             if (gIO.module.ru87K == true && gIO.module.autoConfig == true)
             {
-                for (int ch = AICh; ch < 8; ch++)
+                for (int ch = 0; ch < AICh; ch++)
                 {
                     lbAlarm[ch].Enabled = false;
 
