@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Net.Sockets;
 
@@ -21,10 +23,7 @@ namespace LANNOTRA
             dbg.sent = cmd;
             try
             {
-                NetworkStream stream = io.client.GetStream();
-                stream.ReadTimeout = readTimeout;
-                byte[] buf = Encoding.ASCII.GetBytes(cmd + "\r");
-                stream.Write(buf, 0, buf.Length);
+                NetworkStream stream = Send(io, Encoding.ASCII.GetBytes(cmd + "\r"));
 
                 StringBuilder reply = new StringBuilder();
                 int c;
@@ -46,6 +45,49 @@ namespace LANNOTRA
                 return 1;
             data = dbg.received.Substring(ok.Length);
             return 0;
+        }
+
+        //send a Modbus TCP request to the unit module.ID (hex) and read its reply
+        //0: data is the reply after its function code; 1: exception reply; -1: no reply
+        public static short SendModbus(CIO io, ref CmdDebug dbg, byte function, byte[] request, out byte[] data)
+        {
+            data = new byte[0];
+            byte[] frame = new byte[] { 0, 0, 0, 0, 0, (byte)(2 + request.Length), Convert.ToByte(io.module.ID, 16), function }.Concat(request).ToArray();
+            dbg.sent = BitConverter.ToString(frame);
+            byte[] header, pdu;
+            try
+            {
+                NetworkStream stream = Send(io, frame);
+                header = Read(stream, 7);
+                pdu = Read(stream, header[4] * 256 + header[5] - 1);
+            }
+            catch (IOException)
+            {
+                return -1;
+            }
+            dbg.received = BitConverter.ToString(header.Concat(pdu).ToArray());
+
+            if (pdu.Length == 0 || pdu[0] != function)
+                return 1;
+            data = pdu.Skip(1).ToArray();
+            return 0;
+        }
+
+        private static NetworkStream Send(CIO io, byte[] buf)
+        {
+            NetworkStream stream = io.client.GetStream();
+            stream.ReadTimeout = readTimeout;
+            stream.Write(buf, 0, buf.Length);
+            return stream;
+        }
+
+        private static byte[] Read(NetworkStream stream, int count)
+        {
+            byte[] buf = new byte[count];
+            for (int n = 0, got; n < count; n += got)
+                if ((got = stream.Read(buf, n, count - n)) == 0)
+                    throw new IOException("connection closed");
+            return buf;
         }
     }
 }
