@@ -8,13 +8,20 @@ using Xunit;
 //the control joined to a module stand-in, as the example joins them
 public class MultiAIAlarmCtrlTests
 {
-    private ModuleStub stub = new ModuleStub(0, "01");
+    private ModuleStub stub;
     private CIO io;
 
     public MultiAIAlarmCtrlTests()
     {
+        Start(0);
+    }
+
+    private void Start(short protocol)
+    {
+        stub = new ModuleStub(0, "01", protocol);
         new Thread(stub.Serve) { IsBackground = true }.Start();
         io = new CIO("127.0.0.1", ((IPEndPoint)stub.listener.LocalEndpoint).Port);
+        io.useProtocol = protocol;
         io.module.aiCh = 3;
         io.module.doCh = 4;
     }
@@ -100,9 +107,39 @@ public class MultiAIAlarmCtrlTests
         Assert.Equal("?01", dbg.received);
         Assert.Equal(new object[] { 0f, (short)0, (short)-1 }, new object[] { limit, mode, doCh });
 
+        Start(1);
+        Assert.Equal(1, AIProtocol.GetMultiAI_ChAlarmSetting_HiLo(io, ref dbg, 1, 9, out limit, out mode, out doCh));
+        Assert.EndsWith("-83-02", dbg.received);
+        Assert.Equal(new object[] { 0f, (short)0, (short)-1 }, new object[] { limit, mode, doCh });
+
         io.module.ID = "02";
         Assert.Equal(-1, AIProtocol.GetMultiAI_ChAlarmSetting_HiLo(io, ref dbg, 1, 0, out limit, out mode, out doCh));
         Assert.Equal(new object[] { 0f, (short)0, (short)-1 }, new object[] { limit, mode, doCh });
+    }
+
+    [Fact]
+    public void ModbusScalesTheLimitsByTheChannelsTypeCode()
+    {
+        Start(1);
+        stub.regs[512 + 6] = 7;
+        stub.regs[512 + 7] = 1;
+        MultiAIAlarmCtrl ctrl = Open();
+        ctrl.UpdateAlarmTypeCode(new byte[] { 0x05, 0x08, 0x00 });
+        Get<ComboBox>(ctrl, "cboHiAlarm0").SelectedIndex = 1;
+        Get<TextBox>(ctrl, "txtHiLimit0").Text = (2.5f).ToString();
+        Get<ComboBox>(ctrl, "cboHiAlarmDO0").SelectedIndex = 1;
+        Get<ComboBox>(ctrl, "cboLoAlarm1").SelectedIndex = 2;
+        Get<TextBox>(ctrl, "txtLoLimit1").Text = "8";
+        Get<ComboBox>(ctrl, "cboLoAlarmDO1").SelectedIndex = 3;
+        Get<ComboBox>(ctrl, "cboHiAlarm2").SelectedIndex = 0;
+        Get<Button>(ctrl, "btnConfigAlarm").PerformClick();
+
+        Assert.Equal(new short[] { 25000, 1, 1 }, stub.regs.Skip(512).Take(3));
+        Assert.Equal(new short[] { 8000, 2, 3 }, stub.regs.Skip(256 + 3).Take(3));
+        Assert.Equal(new short[] { 7, 0 }, stub.regs.Skip(512 + 6).Take(2));
+        Assert.Equal((2.5f).ToString(), Get<TextBox>(ctrl, "txtHiLimit0").Text);
+        Assert.Equal("8", Get<TextBox>(ctrl, "txtLoLimit1").Text);
+        Assert.Equal("Latch", Get<ComboBox>(ctrl, "cboLoAlarm1").Text);
     }
 
     [Fact]
