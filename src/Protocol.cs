@@ -8,7 +8,7 @@ namespace LANNOTRA
 {
     public static class Protocol
     {
-        public static int readTimeout = 1000;//ms
+        private const int readTimeout = 1000;//ms
 
         public static string GetVersion()
         {
