@@ -16,8 +16,8 @@ namespace LANNOTRA
         private void InitializeComponent()
         {
             this.btnConfigAlarm = new System.Windows.Forms.Button();
-            this.lb05LowAlarmTitle = new System.Windows.Forms.Label();
-            this.lb05HighAlarmTitle = new System.Windows.Forms.Label();
+            this.lbLowAlarmTitle = new System.Windows.Forms.Label();
+            this.lbHighAlarmTitle = new System.Windows.Forms.Label();
             this.lbLoAlarmDOCh = new System.Windows.Forms.Label();
             this.lbLoAlarmLimit = new System.Windows.Forms.Label();
             this.lbLoAlarmType = new System.Windows.Forms.Label();
@@ -91,21 +91,21 @@ namespace LANNOTRA
             this.btnConfigAlarm.Text = "Setting";
             this.btnConfigAlarm.Click += new System.EventHandler(this.btnConfigAlarm_Click);
             // 
-            // lb05LowAlarmTitle
+            // lbLowAlarmTitle
             // 
-            this.lb05LowAlarmTitle.BackColor = System.Drawing.Color.Gainsboro;
-            this.lb05LowAlarmTitle.Location = new System.Drawing.Point(356, 6);
-            this.lb05LowAlarmTitle.Name = "lb05LowAlarmTitle";
-            this.lb05LowAlarmTitle.Size = new System.Drawing.Size(163, 18);
-            this.lb05LowAlarmTitle.Text = "Low Alarm Configurations";
+            this.lbLowAlarmTitle.BackColor = System.Drawing.Color.Gainsboro;
+            this.lbLowAlarmTitle.Location = new System.Drawing.Point(356, 6);
+            this.lbLowAlarmTitle.Name = "lbLowAlarmTitle";
+            this.lbLowAlarmTitle.Size = new System.Drawing.Size(163, 18);
+            this.lbLowAlarmTitle.Text = "Low Alarm Configurations";
             // 
-            // lb05HighAlarmTitle
+            // lbHighAlarmTitle
             // 
-            this.lb05HighAlarmTitle.BackColor = System.Drawing.Color.Gainsboro;
-            this.lb05HighAlarmTitle.Location = new System.Drawing.Point(75, 6);
-            this.lb05HighAlarmTitle.Name = "lb05HighAlarmTitle";
-            this.lb05HighAlarmTitle.Size = new System.Drawing.Size(163, 18);
-            this.lb05HighAlarmTitle.Text = "High Alarm Configurations";
+            this.lbHighAlarmTitle.BackColor = System.Drawing.Color.Gainsboro;
+            this.lbHighAlarmTitle.Location = new System.Drawing.Point(75, 6);
+            this.lbHighAlarmTitle.Name = "lbHighAlarmTitle";
+            this.lbHighAlarmTitle.Size = new System.Drawing.Size(163, 18);
+            this.lbHighAlarmTitle.Text = "High Alarm Configurations";
             // 
             // lbLoAlarmDOCh
             // 
@@ -589,8 +589,8 @@ namespace LANNOTRA
             this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
             this.Controls.Add(this.btnConfigAlarm);
-            this.Controls.Add(this.lb05LowAlarmTitle);
-            this.Controls.Add(this.lb05HighAlarmTitle);
+            this.Controls.Add(this.lbLowAlarmTitle);
+            this.Controls.Add(this.lbHighAlarmTitle);
             this.Controls.Add(this.lbLoAlarmDOCh);
             this.Controls.Add(this.lbLoAlarmLimit);
             this.Controls.Add(this.lbLoAlarmType);
@@ -659,8 +659,8 @@ namespace LANNOTRA
         }
 
         private System.Windows.Forms.Button btnConfigAlarm;
-        private System.Windows.Forms.Label lb05LowAlarmTitle;
-        private System.Windows.Forms.Label lb05HighAlarmTitle;
+        private System.Windows.Forms.Label lbLowAlarmTitle;
+        private System.Windows.Forms.Label lbHighAlarmTitle;
         private System.Windows.Forms.Label lbLoAlarmDOCh;
         private System.Windows.Forms.Label lbLoAlarmLimit;
         private System.Windows.Forms.Label lbLoAlarmType;
