@@ -23,10 +23,9 @@ namespace LANNOTRA
         public MultiAIAlarmCtrl(CIO io, bool ifOffline)
         {
             //get version number
-            Assembly thisApparentAssem = Assembly.GetExecutingAssembly();
-            AssemblyName assemName1 = thisApparentAssem.GetName();
-            assemName = assemName1.Name;
-            assemVer = assemName1.Version.ToString();
+            AssemblyName thisAssemName = Assembly.GetExecutingAssembly().GetName();
+            assemName = thisAssemName.Name;
+            assemVer = thisAssemName.Version.ToString();
             protoVer = Protocol.GetVersion();
 
             InitializeComponent();
