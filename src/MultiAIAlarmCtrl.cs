@@ -158,9 +158,9 @@ namespace LANNOTRA
                 {
                     dbg = new CmdDebug("EnableAI_" + tag[0]);//07.07.18
                     if (gIO.useProtocol > 0)
-                        ret = AIProtocol.SetMultiAI_ChAlarmSetting_HiLo(gIO, ref dbg, 0, loAlarmStruct[ch].alarmLimit * (float)Var.gMEnginSize[useChTypeCode[ch]], ch, loAlarmStruct[ch].alarmMode, loAlarmStruct[ch].alarmDOCh, (short)useChTypeCode[ch]); //08.09.18
+                        ret = AIProtocol.SetMultiAI_ChAlarmSetting_HiLo(gIO, ref dbg, 0, loAlarmStruct[ch].alarmLimit * Var.gMEnginSize[useChTypeCode[ch]], ch, loAlarmStruct[ch].alarmMode, loAlarmStruct[ch].alarmDOCh, useChTypeCode[ch]); //08.09.18
                     else
-                        ret = AIProtocol.SetMultiAI_ChAlarmSetting_HiLo(gIO, ref dbg, 0, loAlarmStruct[ch].alarmLimit, ch, loAlarmStruct[ch].alarmMode, loAlarmStruct[ch].alarmDOCh, (short)useChTypeCode[ch]); //08.09.18
+                        ret = AIProtocol.SetMultiAI_ChAlarmSetting_HiLo(gIO, ref dbg, 0, loAlarmStruct[ch].alarmLimit, ch, loAlarmStruct[ch].alarmMode, loAlarmStruct[ch].alarmDOCh, useChTypeCode[ch]); //08.09.18
                 }
 
                 //High Alarm
@@ -173,9 +173,9 @@ namespace LANNOTRA
                 {
                     dbg = new CmdDebug("EnableAI_" + tag[1]);//07.07.18
                     if (gIO.useProtocol > 0)
-                        ret = AIProtocol.SetMultiAI_ChAlarmSetting_HiLo(gIO, ref dbg, 1, hiAlarmStruct[ch].alarmLimit * (float)Var.gMEnginSize[useChTypeCode[ch]], ch, hiAlarmStruct[ch].alarmMode, hiAlarmStruct[ch].alarmDOCh, (short)useChTypeCode[ch]); //08.09.18
+                        ret = AIProtocol.SetMultiAI_ChAlarmSetting_HiLo(gIO, ref dbg, 1, hiAlarmStruct[ch].alarmLimit * Var.gMEnginSize[useChTypeCode[ch]], ch, hiAlarmStruct[ch].alarmMode, hiAlarmStruct[ch].alarmDOCh, useChTypeCode[ch]); //08.09.18
                     else
-                        ret = AIProtocol.SetMultiAI_ChAlarmSetting_HiLo(gIO, ref dbg, 1, hiAlarmStruct[ch].alarmLimit, ch, hiAlarmStruct[ch].alarmMode, hiAlarmStruct[ch].alarmDOCh, (short)useChTypeCode[ch]); //08.09.18
+                        ret = AIProtocol.SetMultiAI_ChAlarmSetting_HiLo(gIO, ref dbg, 1, hiAlarmStruct[ch].alarmLimit, ch, hiAlarmStruct[ch].alarmMode, hiAlarmStruct[ch].alarmDOCh, useChTypeCode[ch]); //08.09.18
                 }
             }
 
@@ -207,7 +207,7 @@ namespace LANNOTRA
                 hiAlarmStruct[ch].alarmMode = almMode[mode];
                 if (gIO.useProtocol > 0)
                     //08.09.18
-                    hiAlarmStruct[ch].alarmLimit = limit / (float)Var.gMEnginSize[useChTypeCode[ch]];
+                    hiAlarmStruct[ch].alarmLimit = limit / Var.gMEnginSize[useChTypeCode[ch]];
                 else
                     hiAlarmStruct[ch].alarmLimit = limit;
                 hiAlarmStruct[ch].alarmDOCh = almDOCh;
@@ -220,7 +220,7 @@ namespace LANNOTRA
                 loAlarmStruct[ch].alarmMode = almMode[mode];
                 if (gIO.useProtocol > 0)
                     //08.09.18
-                    loAlarmStruct[ch].alarmLimit = limit / (float)Var.gMEnginSize[useChTypeCode[ch]];
+                    loAlarmStruct[ch].alarmLimit = limit / Var.gMEnginSize[useChTypeCode[ch]];
                 else
                     loAlarmStruct[ch].alarmLimit = limit;
                 loAlarmStruct[ch].alarmDOCh = almDOCh;
