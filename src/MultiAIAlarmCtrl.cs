@@ -233,8 +233,6 @@ namespace LANNOTRA
         {
             GetAlarmConfig();
 
-            string[] almMode = new string[] { "D", "M", "L" };
-
             //add for multi count
             ComboBox[] HiAlarmMode = new ComboBox[] { cboHiAlarm0, cboHiAlarm1, cboHiAlarm2, cboHiAlarm3, cboHiAlarm4, cboHiAlarm5, cboHiAlarm6, cboHiAlarm7 };
             TextBox[] HiAlarmLimit = new TextBox[] { txtHiLimit0, txtHiLimit1, txtHiLimit2, txtHiLimit3, txtHiLimit4, txtHiLimit5, txtHiLimit6, txtHiLimit7 };
