@@ -71,7 +71,7 @@ namespace LANNOTRA
                 }
             }
             //unused channels
-            for (int ch = AICh; ch < 8; ch++)
+            for (int ch = AICh; ch < lbAlarm.Length; ch++)
             {
                 lbAlarm[ch].Visible = false;
 
